@@ -48,7 +48,7 @@ namespace DCConv.Tests
 
             new ImportCSV(Path.Combine(dir, "i.csv"), Path.Combine(dir, "s.txt"), ",", outfile, false, false).Import();
 
-            Assert.Equal(Cp1251.GetBytes("Ivan, P      12.5  София \r\n".Replace("\r\n", Environment.NewLine)), File.ReadAllBytes(outfile));
+            Assert.Equal(Cp1251.GetBytes("Ivan, P      12.5  София " + Environment.NewLine), File.ReadAllBytes(outfile));
         }
 
         [Fact]
