@@ -213,10 +213,10 @@ namespace DCConv
                 delimiter = ",";
             }
 
-            ImportCSV E = new ImportCSV(infile, structfile, delimiter, outputfile, transdec, skipfirst);
+            ImportCSV import = new ImportCSV(infile, structfile, delimiter, outputfile, transdec, skipfirst);
             try
             {
-                E.Import();
+                import.Import();
             }
             catch (Exception ex)
             {
