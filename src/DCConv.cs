@@ -56,15 +56,11 @@ namespace DCConv
         public void Import()
         {
             Console.WriteLine("Моля, изчакайте");
-            List<imp_field> listfields = new List<imp_field>();
-
             FileHelperEngine<imp_field> engine = new FileHelperEngine<imp_field>();
 
 
-            listfields = new List<imp_field>(engine.ReadFile(structfilename));
+            List<imp_field> listfields = new List<imp_field>(engine.ReadFile(structfilename));
 
-
-            Type recordType = null;
 
             DelimitedClassBuilder cb = new DelimitedClassBuilder("ImpClass", delimiter);
             cb.IgnoreFirstLines = skipfirst ? 1 : 0;
@@ -85,7 +81,7 @@ namespace DCConv
                 }
             }
 
-            recordType = cb.CreateRecordClass();
+            Type recordType = cb.CreateRecordClass();
 
             string decimalsepar = Thread.CurrentThread.CurrentCulture.NumberFormat.NumberDecimalSeparator;
             FileHelperEngine fhEngine = new FileHelperEngine(recordType);
